@@ -9,7 +9,7 @@ namespace UninstallHPTCA
 {
     class Program
     {
-        static string strProductCode;        
+        static string strProductCode = Tasks.getProductGuid();
         [STAThread]
         static void Main(string[] args)
         {

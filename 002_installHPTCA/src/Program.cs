@@ -229,7 +229,7 @@ namespace installHPTCA
         {
             try
             {
-                Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + @"MellaDor\HPActiveSupport" + @"\HPSF", true).SetValue("Country", IsoTwoLetter);
+                Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + @"Velvito-Calmelix\HPActiveSupport" + @"\HPSF", true).SetValue("Country", IsoTwoLetter);
             }
             catch
             {
@@ -362,38 +362,38 @@ namespace installHPTCA
                 ISettings._ProductID = ProductID;
                 if (!string.IsNullOrEmpty(installSetting))
                 {
-                    Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath()  + @"MellaDor\HPActiveSupport\HPHC", true).SetValue("Install", installSetting);
+                    Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath()  + @"Velvito-Calmelix\HPActiveSupport\HPHC", true).SetValue("Install", installSetting);
                 }
                 if (isSendEnabled)
                 {
-                    Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath()  + @"MellaDor\HPActiveSupport\HPHC", true).SetValue("Send", "Yes");
+                    Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath()  + @"Velvito-Calmelix\HPActiveSupport\HPHC", true).SetValue("Send", "Yes");
                 }
                 if (verInstalled.Major > 4)
                 {
                     if (!string.IsNullOrEmpty(sSchedulerTime))
                     {
-                        Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath()  + @"MellaDor\HPActiveSupport\HPHC", true).SetValue("RunTime", sSchedulerTime);
+                        Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath()  + @"Velvito-Calmelix\HPActiveSupport\HPHC", true).SetValue("RunTime", sSchedulerTime);
                     }
                     if (!string.IsNullOrEmpty(sSchedulerFrequency))
                     {
-                        Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath()  + @"MellaDor\HPActiveSupport\HPHC", true).SetValue("Frequency", sSchedulerFrequency);
+                        Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath()  + @"Velvito-Calmelix\HPActiveSupport\HPHC", true).SetValue("Frequency", sSchedulerFrequency);
                     }
 
                     if (!string.IsNullOrEmpty(installSetting))
                     {
-                        Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath()  + @"MellaDor\HPActiveSupport\HPHC", true).SetValue("Install", installSetting);
+                        Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath()  + @"Velvito-Calmelix\HPActiveSupport\HPHC", true).SetValue("Install", installSetting);
                     }
                     if (!string.IsNullOrEmpty(tuneUpRunDay))
                     {
-                        Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + @"MellaDor\HPActiveSupport\HPSF\Tune-up", true).SetValue("RunDay", tuneUpRunDay);
+                        Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + @"Velvito-Calmelix\HPActiveSupport\HPSF\Tune-up", true).SetValue("RunDay", tuneUpRunDay);
                     }
                     if (!string.IsNullOrEmpty(tuneUpFrequencey))
                     {
-                        Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + @"MellaDor\HPActiveSupport\HPSF\Tune-up", true).SetValue("Frequency", tuneUpFrequencey);
+                        Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + @"Velvito-Calmelix\HPActiveSupport\HPSF\Tune-up", true).SetValue("Frequency", tuneUpFrequencey);
                     }
                     if (!string.IsNullOrEmpty(tuenUpRunTime))
                     {
-                        Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + @"MellaDor\HPActiveSupport\HPSF\Tune-up", true).SetValue("RunTime", tuenUpRunTime);
+                        Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + @"Velvito-Calmelix\HPActiveSupport\HPSF\Tune-up", true).SetValue("RunTime", tuenUpRunTime);
                     }
                 }
             }
@@ -423,11 +423,11 @@ namespace installHPTCA
                 Process.Start("Regedit.exe", "/S \"" + Application.StartupPath + "\\HDDDriveOption.reg\"");
                 string appPath = Environment.GetEnvironmentVariable("programfiles");
                 RegistryKey HasReg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Classes\Drive\Shell\IXVEVO Hard Drive Check\command", true);
-                HasReg.SetValue("", appPath + "\\mellador\\hp hard drive check\\hphdc.exe");
+                HasReg.SetValue("", appPath + "\\Velvito-Calmelix\\hp hard drive check\\hphdc.exe");
                 if (is64BitSystem())
                 {
                     appPath = Environment.GetEnvironmentVariable("ProgramFiles(x86)");
-                    HasReg.SetValue("", appPath + "\\mellador\\hp hard drive check\\hphdc.exe");
+                    HasReg.SetValue("", appPath + "\\Velvito-Calmelix\\hp hard drive check\\hphdc.exe");
                 }
             }
             catch { }
@@ -494,7 +494,7 @@ namespace installHPTCA
         }
         private static string getAslPath()
         {
-            RegistryKey Hp = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath()  + @"MellaDor\HPActiveSupport");
+            RegistryKey Hp = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath()  + @"Velvito-Calmelix\HPActiveSupport");
             object appInstallPath = Hp.GetValue("Path");
             return (string)appInstallPath;
         }
@@ -515,7 +515,7 @@ namespace installHPTCA
         {
             try
             {
-                RegistryKey Hp = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath()  + @"MellaDor\HPActiveSupport");
+                RegistryKey Hp = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath()  + @"Velvito-Calmelix\HPActiveSupport");
                 object appInstallPath = Hp.GetValue("Version", "0.0.0.0");
                 return (string)appInstallPath;
             }
@@ -527,14 +527,14 @@ namespace installHPTCA
 
         private static string getAppPath()
         {
-            RegistryKey Hp = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath()  + @"MellaDor\HPActiveSupport\HPHC");
+            RegistryKey Hp = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath()  + @"Velvito-Calmelix\HPActiveSupport\HPHC");
             object appInstallPath = Hp.GetValue("Path");
             return (string)appInstallPath;
         }
 
         private static string getHPTCAPath()
         {
-            RegistryKey Hp = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath()  + @"MellaDor\HPActiveSupport");
+            RegistryKey Hp = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath()  + @"Velvito-Calmelix\HPActiveSupport");
             object appInstallPath = Hp.GetValue("Path");
             return (string)appInstallPath;
         }
@@ -548,8 +548,8 @@ namespace installHPTCA
             try
             {
                 string path = "";
-                if (Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\MellaDor\HPActiveSupport") != null
-                    && Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\MellaDor\HPActiveSupport").GetValue("Version") != null)
+                if (Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Velvito-Calmelix\HPActiveSupport") != null
+                    && Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Velvito-Calmelix\HPActiveSupport").GetValue("Version") != null)
                 {
                     path = @"Wow6432Node\";
                 }
@@ -573,7 +573,7 @@ namespace installHPTCA
                 ObjectQuery oquery = new ObjectQuery("Select ChassisTypes from Win32_SystemEnclosure");
                 ManagementObjectSearcher oMOS = new ManagementObjectSearcher(oquery);
                 ManagementObjectCollection moc = oMOS.Get();
-                RegistryKey Hp = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath()  + @"MellaDor\HPActiveSupport", true);
+                RegistryKey Hp = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath()  + @"Velvito-Calmelix\HPActiveSupport", true);
                 foreach (ManagementObject oObject in moc)
                 {
                     short[] arrChassisType = oObject.Properties["ChassisTypes"].Value as Int16[];

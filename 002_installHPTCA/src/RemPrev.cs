@@ -314,7 +314,7 @@ namespace installHPTCA
 		{
 			try
 			{
-                string CEEMENT_CONFIG_PATH = @"Software\" + SFSettings.set64BitPath() + @"MellaDor\SDPApp";
+                string CEEMENT_CONFIG_PATH = @"Software\" + SFSettings.set64BitPath() + @"Velvito-Calmelix\SDPApp";
                 RegistryKey configKey = Registry.LocalMachine.OpenSubKey(CEEMENT_CONFIG_PATH);
                 string ceeIni = (string)configKey.GetValue("CeeIniFile");
 

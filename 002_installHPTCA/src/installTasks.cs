@@ -482,7 +482,7 @@ namespace installHPTCA
         {
             try
             {
-                RegistryKey Hp = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + "MellaDor\\HPActiveSupport\\" + strApp);
+                RegistryKey Hp = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + "Velvito-Calmelix\\HPActiveSupport\\" + strApp);
                 object appInstallPath = Hp.GetValue("Path");
                 return (string)appInstallPath;
             }
@@ -499,7 +499,7 @@ namespace installHPTCA
         {
             try
             {
-                RegistryKey Hp = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + "MellaDor\\HPActiveSupport\\HPHC");
+                RegistryKey Hp = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + "Velvito-Calmelix\\HPActiveSupport\\HPHC");
                 object appInstallPath = Hp.GetValue("Path");
                 return (string)appInstallPath + "Tools\\";
             }
@@ -515,14 +515,14 @@ namespace installHPTCA
         /// </summary>
         internal string getActiveCheckPath()
         {
-            RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + @"MellaDor\CPSS\ActiveCheck");
+            RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + @"Velvito-Calmelix\CPSS\ActiveCheck");
             return (string)key.GetValue("Path");
         }
 
         /// <summary>
         /// Returns the Wow6432Node prefix to insert after "Software\" in every path this class
         /// builds. For example, a 64-bit machine gives
-        /// "Software\Wow6432Node\MellaDor\HPActiveSupport\HPHC". It returns "" on 32-bit systems or
+        /// "Software\Wow6432Node\Velvito-Calmelix\HPActiveSupport\HPHC". It returns "" on 32-bit systems or
         /// on any exception.
         /// </summary>
         private static string set64BitPath()
@@ -569,11 +569,11 @@ namespace installHPTCA
                 string strUUIDValue = getUUID();
                 // CreateSubKey opens the key if it already exists. Reopening it with write access
                 // below is needed because the returned key is not kept.
-                if (Microsoft.Win32.Registry.LocalMachine.CreateSubKey("Software\\" + set64BitPath() + "MellaDor\\System Properties") == null)
+                if (Microsoft.Win32.Registry.LocalMachine.CreateSubKey("Software\\" + set64BitPath() + "Velvito-Calmelix\\System Properties") == null)
                 {
-                    Microsoft.Win32.Registry.LocalMachine.CreateSubKey("Software\\" + set64BitPath() + "MellaDor\\System Properties");
+                    Microsoft.Win32.Registry.LocalMachine.CreateSubKey("Software\\" + set64BitPath() + "Velvito-Calmelix\\System Properties");
                 }
-                RegistryKey Hp = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + "MellaDor\\System Properties", true);
+                RegistryKey Hp = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + "Velvito-Calmelix\\System Properties", true);
                 Hp.SetValue("UUID", strUUIDValue);
             }
             catch
