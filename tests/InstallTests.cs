@@ -22,12 +22,21 @@ namespace Tests
             Environment.SetEnvironmentVariable("MSIINSTALLER_EXIT", null);
             Machine.setValues(NDP, "Install", "1");
             Machine.setValues(FileAssociation);
+            Machine.setChassis(10);
         }
 
-        [Test]
-        public void FailingPrerequisiteShowsItsMessage()
+        [TestCase("framework")]
+        [TestCase("server")]
+        public void FailingPrerequisiteShowsItsMessage(string strFailing)
         {
-            Machine.deleteKey(NDP);
+            if (strFailing == "server")
+            {
+                Machine.setChassis(17);
+            }
+            else
+            {
+                Machine.deleteKey(NDP);
+            }
             int iExitCode;
             bool bShown;
 
@@ -97,7 +106,8 @@ namespace Tests
             Assert.AreEqual("Games;Help;", Machine.getValue(FileAssociation, "AddRemoveNames"));
             Assert.AreEqual(System.Globalization.RegionInfo.CurrentRegion.TwoLetterISORegionName, Machine.getValue(Machine.Product + @"\HPSF", "Country"));
             Assert.AreEqual("2", Machine.getValue(@"SOFTWARE\Microsoft\Windows\CurrentVersion\SharedDLLs", @"\Velvito-Calmelix\IXVEVO Health Check\Tools\UninstallHPTCA.exe"));
-            Assert.AreEqual("", Machine.getValue(@"Software\Velvito-Calmelix\System Properties", "UUID"));
+            Assert.AreEqual(Machine.UUID, Machine.getValue(@"Software\Velvito-Calmelix\System Properties", "UUID"));
+            Assert.IsNull(Machine.getValue(Machine.Product, "ProductType"));
             Assert.IsFalse(File.Exists(Environment.GetEnvironmentVariable("windir") + "/help/oem/init.txt"));
             Assert.IsFalse(File.Exists(Machine.strTemp + "upgrade.txt"));
         }
@@ -106,6 +116,7 @@ namespace Tests
         public void InstallShowsCompleted()
         {
             Environment.SetEnvironmentVariable("MSIINSTALLER_EXIT", "67");
+            Machine.setChassis(3);
             int iExitCode;
             bool bShown;
 
@@ -116,6 +127,7 @@ namespace Tests
             Assert.AreEqual(67, iExitCode);
             Assert.AreNotEqual(-1, Machine.findCall("HPHASUtil.exe /hasinstall"));
             Assert.IsTrue(File.Exists(Machine.HC + "tools/asl.txt"));
+            Assert.AreEqual("Desktop", Machine.getValue(Machine.Product, "ProductType"));
         }
 
         [Test]

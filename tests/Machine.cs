@@ -18,6 +18,7 @@ namespace Tests
         internal const string IS = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\InstallShield Uninstall Information\";
         internal const string ISFolder = "/Installshield Installation Information/";
         internal const string HC = "/Velvito-Calmelix/IXVEVO Health Check/";
+        internal const string UUID = "5C3E7A10-94B2-11E6-8D1F-3A2B4C5D6E7F";
         internal static string strBin = Path.GetDirectoryName(typeof(Machine).Assembly.Location);
         internal static string strTemp = Environment.GetEnvironmentVariable("temp") + "/";
         internal static string strPrograms = Environment.GetEnvironmentVariable("programdata") + "/Start Menu/Programs/IXVEVO/";
@@ -77,6 +78,15 @@ namespace Tests
             {
                 Directory.Delete(getKeyDir(strKey), true);
             }
+        }
+
+        /// <summary>
+        /// Gives the system enclosure of the stand-in WMI a chassis type (stubs/machine seeds 10)
+        /// </summary>
+        internal static void setChassis(int iChassisType)
+        {
+            File.WriteAllText(Environment.GetEnvironmentVariable("WMI_REPOSITORY_PATH") + "/root/cimv2/win32_systemenclosure.xml",
+                "<instances><instance><value name=\"ChassisTypes\" type=\"uint16[]\">" + iChassisType + "</value></instance></instances>");
         }
 
         /// <summary>

@@ -19,6 +19,7 @@ namespace Tests
             Machine.reset();
             Machine.setValues(NDP, "Install", "1");
             Machine.setValues(BIOS, "SystemManufacturer", "Velvito-Calmelix", "SystemFamily", "IXVEVO Notebook PC");
+            Machine.setChassis(10);
         }
 
         [Test]
@@ -41,7 +42,9 @@ namespace Tests
             Assert.IsTrue(ISettings.IsManufacturerFilteredOut());
             Machine.setValues(BIOS);
             Assert.IsTrue(ISettings.IsManufacturerFilteredOut());
-            Assert.IsFalse(ISettings.IsPLFilteredOut(), "WMI gives no product line under Mono");
+            Assert.IsFalse(ISettings.IsPLFilteredOut());
+            Machine.setChassis(17);
+            Assert.IsTrue(ISettings.IsPLFilteredOut());
         }
 
         [Test]
