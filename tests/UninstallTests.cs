@@ -25,7 +25,7 @@ namespace Tests
             Machine.addProduct("5.0.0.0");
             Machine.setValues(Machine.IS + Machine.Code);
             Directory.CreateDirectory(Machine.ISFolder + Machine.Code);
-            Machine.addProgram(Machine.strTemp + "Resource.exe");
+            Machine.addProgram("/Velvito-Calmelix/IXVEVO Support Framework/Resources/Resource.exe");
             Directory.CreateDirectory(strReg);
             Directory.CreateDirectory(strData);
             Machine.setValues(Run, "IXVEVO Health Check Scheduler", "HPHC.exe");

@@ -127,9 +127,12 @@ namespace UninstallHPTCA
                 p.StartInfo.FileName = System.Environment.GetEnvironmentVariable("temp") + "\\HPHASUtil.exe";
                 p.StartInfo.Arguments = "/hascleanup";
                 p.StartInfo.CreateNoWindow = true;
-                p.Start();
-                p.WaitForExit();
-                System.Threading.Thread.Sleep(3000);
+                if (System.IO.File.Exists(p.StartInfo.FileName))
+                {
+                    p.Start();
+                    p.WaitForExit();
+                    System.Threading.Thread.Sleep(3000);
+                }
 
                 //remove the other MSI products
                 Tasks.remOtherMSI();

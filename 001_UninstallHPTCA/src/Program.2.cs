@@ -96,11 +96,13 @@ namespace UninstallHPTCA
                 {
                     rkrunOnce.DeleteValue("IXVEVO Health Check Scheduler");
                 }
+                rkrunOnce.Close();
                 RegistryKey rkrunOncex64 = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Run", true);
                 if (rkrunOncex64.GetValue("IXVEVO Health Check Scheduler", null) != null)
                 {
                     rkrunOncex64.DeleteValue("IXVEVO Health Check Scheduler");
                 }
+                rkrunOncex64.Close();
             }
             catch (Exception e) { }   
         }

@@ -60,10 +60,14 @@ namespace UninstallHPTCA
                 Console.WriteLine("Uninstalling IXVEVO Support Assistant");
                 remInstallShieldMess(strProductCode);
 
-                //copy HPHASUtil.exe to temp folder
+                //copy HPHASUtil.exe to temp folder, or remove a copy that this run did not make
                 if (!bIsUpgrade && File.Exists(Tasks.getHCPath() + "tools\\HPHASUtil.exe"))
                 {
                     File.Copy(Tasks.getHCPath() + "tools\\HPHASUtil.exe", System.Environment.GetEnvironmentVariable("temp") + "\\HPHASUtil.exe", true);
+                }
+                else if (!bIsUpgrade)
+                {
+                    File.Delete(System.Environment.GetEnvironmentVariable("temp") + "\\HPHASUtil.exe");
                 }
                 remService();
                 Tasks.uninstallResources();
@@ -89,6 +93,8 @@ namespace UninstallHPTCA
             }
             catch (Exception e)
             {
+                Console.WriteLine(e.Message);
+                Environment.ExitCode = 1;
             }
         }
 
@@ -144,10 +150,13 @@ namespace UninstallHPTCA
             {
                 if (strProductCode.Length > 0)
                 {
-                    if (Registry.LocalMachine.OpenSubKey(@"SOFTWARE\" + Tasks.set64BitPath() + @"Microsoft\Windows\CurrentVersion\Uninstall\InstallShield Uninstall Information\" + strProductCode) != null)
+                    RegistryKey rkIS = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\" + Tasks.set64BitPath() + @"Microsoft\Windows\CurrentVersion\Uninstall\InstallShield Uninstall Information\" + strProductCode);
+                    if (rkIS != null)
                     {
-                        RegistryKey rkIS = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\" + Tasks.set64BitPath() + @"Microsoft\Windows\CurrentVersion\Uninstall\InstallShield Uninstall Information", true);
+                        rkIS.Close();
+                        rkIS = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\" + Tasks.set64BitPath() + @"Microsoft\Windows\CurrentVersion\Uninstall\InstallShield Uninstall Information", true);
                         rkIS.DeleteSubKey(strProductCode);
+                        rkIS.Close();
                     }
                     string strInstallShield = System.Environment.GetEnvironmentVariable("programfiles");
                     if (Tasks.set64BitPath() != "")

@@ -16,7 +16,7 @@ namespace UninstallHPTCA
         /// </summary>
         internal static bool is64BitSystem()
         {
-            if (File.Exists(@"c:\windows\syswow64\notepad.exe"))
+            if (File.Exists(Environment.GetEnvironmentVariable("windir") + @"\syswow64\notepad.exe"))
             {
                 return true;
             }
@@ -112,13 +112,13 @@ namespace UninstallHPTCA
         }
 
         /// <summary>
-        /// Runs Resource.exe from the temp folder with the uninstall switch
+        /// Runs Resource.exe from the Support Framework's Resources folder with the uninstall switch
         /// </summary>
         internal static void uninstallResources()
         {
             try
             {
-                string strPath = System.Environment.GetEnvironmentVariable("temp") + "\\Resource.exe";
+                string strPath = getMainAppPath() + "Resources\\Resource.exe";
                 if (File.Exists(strPath))
                 {
                     Process p = new Process();
@@ -176,7 +176,7 @@ namespace UninstallHPTCA
                 FileSystemInfo[] fsinfo = dirinfo.GetFileSystemInfos(strPattern);
                 for (int i = 0; i < fsinfo.Length; i++)
                 {
-                    if (fsinfo[i].Attributes != System.IO.FileAttributes.Directory)
+                    if ((fsinfo[i].Attributes & System.IO.FileAttributes.Directory) != System.IO.FileAttributes.Directory)
                     {
                         fsinfo[i].Delete();
                     }
@@ -198,6 +198,7 @@ namespace UninstallHPTCA
             {
                 RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + @"Velvito-Calmelix\HPActiveSupport");
                 object o = rk.GetValue("Product", null);
+                rk.Close();
                 if (o != null)
                 {
                     return (string)o;

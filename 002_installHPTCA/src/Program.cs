@@ -93,7 +93,7 @@ namespace installHPTCA
                 {
                     if (!isSilent)
                     {
-                        MessageBox.Show(ISettings.getResourceTranslation("InsInstall_Versiontall_Framework"));                       
+                        MessageBox.Show(ISettings.getResourceTranslation("Install_Version"));                       
                     }
                     return exitCode;
                 }
@@ -501,7 +501,7 @@ namespace installHPTCA
 
         private static bool is64BitSystem()
         {
-            if (File.Exists(@"c:\windows\syswow64\notepad.exe"))
+            if (File.Exists(Environment.GetEnvironmentVariable("windir") + @"\syswow64\notepad.exe"))
             {
                 return true;
             }

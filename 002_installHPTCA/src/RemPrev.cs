@@ -196,9 +196,17 @@ namespace installHPTCA
                             pProcess.StartInfo.Arguments = contents.Substring(contents.IndexOf(keys[2]));
                         }
                         pProcess.StartInfo.CreateNoWindow = true;
-                        pProcess.Start();
-                        pProcess.WaitForExit();
+                        try
+                        {
+                            pProcess.Start();
+                            pProcess.WaitForExit();
+                        }
+                        catch (Exception ex)
+                        {
+                            Console.WriteLine(ex.Message);
+                        }
                     }
+                    pProcess.Close();
                 }
 
             }

@@ -31,6 +31,7 @@ namespace installHPTCA
                 {
                     rkrunOnce.DeleteValue("IXVEVO Health Check Scheduler");
                 }
+                rkrunOnce.Close();
             }
             catch (Exception e) { }
         }

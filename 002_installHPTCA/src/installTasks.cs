@@ -128,13 +128,15 @@ namespace installHPTCA
                 }
                 if (!string.IsNullOrEmpty(strProductCode))
                 {
-                    RegistryKey Hp = null;
                     // The subkey is probed first because DeleteSubKey throws when the key is
                     // missing.
-                    if (Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\" + set64BitPath() + "Microsoft\\Windows\\CurrentVersion\\Uninstall\\InstallShield Uninstall Information\\" + strProductCode) != null)
+                    RegistryKey Hp = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\" + set64BitPath() + "Microsoft\\Windows\\CurrentVersion\\Uninstall\\InstallShield Uninstall Information\\" + strProductCode);
+                    if (Hp != null)
                     {
+                        Hp.Close();
                         Hp = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\" + set64BitPath() + "Microsoft\\Windows\\CurrentVersion\\Uninstall\\" + "InstallShield Uninstall Information", true);
                         Hp.DeleteSubKey(strProductCode);
+                        Hp.Close();
                     }
                     string strInstall = System.Environment.GetEnvironmentVariable("programfiles");
                     // On 64-bit systems the cache folder lives under the x86 Program Files,
@@ -163,6 +165,7 @@ namespace installHPTCA
             {
                 RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\" + set64BitPath() + "Microsoft\\Windows\\CurrentVersion\\SharedDLLs", true);
                 rk.SetValue(getToolsPath() + "UninstallHPTCA.exe", 2);
+                rk.Close();
             }
             catch { }
         }
@@ -181,7 +184,7 @@ namespace installHPTCA
                     string ARNames = (string)acsar.GetValue("AddRemoveNames", "");
                     if (!string.IsNullOrEmpty(ARNames))
                     {
-                        acsar.SetValue("AddRemoveNames", ARNames.Replace("Support;", ""));
+                        acsar.SetValue("AddRemoveNames", (";" + ARNames).Replace(";Support;", ";").Substring(1));
                     }
 
                 }
@@ -307,6 +310,7 @@ namespace installHPTCA
             {
                 RegistryKey Hp = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders");
                 object appInstallPath = Hp.GetValue("Common Programs");
+                Hp.Close();
                 return (string)appInstallPath;
             }
             catch
@@ -484,6 +488,7 @@ namespace installHPTCA
             {
                 RegistryKey Hp = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + "Velvito-Calmelix\\HPActiveSupport\\" + strApp);
                 object appInstallPath = Hp.GetValue("Path");
+                Hp.Close();
                 return (string)appInstallPath;
             }
             catch
@@ -542,13 +547,13 @@ namespace installHPTCA
             }
         }
         /// <summary>
-        /// Reports a 64-bit OS when the 32-bit system folder copy of notepad exists on drive C.
+        /// Reports a 64-bit OS when the 32-bit system folder copy of notepad exists under windir.
         /// This differs from the registry-based set64BitPath in Program, so the two can disagree
         /// about Wow6432Node.
         /// </summary>
         internal static bool is64BitSystem()
         {
-            if (File.Exists(@"c:\windows\syswow64\notepad.exe"))
+            if (File.Exists(Environment.GetEnvironmentVariable("windir") + @"\syswow64\notepad.exe"))
             {
                 return true;
             }
@@ -567,14 +572,17 @@ namespace installHPTCA
             try
             {
                 string strUUIDValue = getUUID();
-                // CreateSubKey opens the key if it already exists. Reopening it with write access
-                // below is needed because the returned key is not kept.
-                if (Microsoft.Win32.Registry.LocalMachine.CreateSubKey("Software\\" + set64BitPath() + "Velvito-Calmelix\\System Properties") == null)
+                // CreateSubKey opens the key if it already exists. The returned key is closed and
+                // the key reopened with write access below.
+                RegistryKey Hp = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("Software\\" + set64BitPath() + "Velvito-Calmelix\\System Properties");
+                if (Hp == null)
                 {
-                    Microsoft.Win32.Registry.LocalMachine.CreateSubKey("Software\\" + set64BitPath() + "Velvito-Calmelix\\System Properties");
+                    Hp = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("Software\\" + set64BitPath() + "Velvito-Calmelix\\System Properties");
                 }
-                RegistryKey Hp = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + "Velvito-Calmelix\\System Properties", true);
+                Hp.Close();
+                Hp = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + "Velvito-Calmelix\\System Properties", true);
                 Hp.SetValue("UUID", strUUIDValue);
+                Hp.Close();
             }
             catch
             {
