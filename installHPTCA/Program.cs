@@ -20,8 +20,8 @@ namespace installHPTCA
         static bool isMaintenanceOn3;
         static string sSchedulerFrequency = "";
         static string sSchedulerTime = "";
-        static string tuneUpFrequencey = "";
-        static string tuenUpRunTime = "";
+        static string tuneUpFrequency = "";
+        static string tuneUpRunTime = "";
         static string tuneUpRunDay = "";
         static string installSetting = "";
         static bool isSendEnabled;
@@ -148,10 +148,10 @@ namespace installHPTCA
                 // These steps run whatever exitCode msiinstaller returned. setHCSettings needs the
                 // version read before installation to decide which saved settings to restore.
                 setProductType();
-                killASLUnistaller();
+                killASLUninstaller();
                 setHCSettings(verInstalled);
                 ISettings.setAslLanguage();
-                updateUnistallFiles();
+                updateUninstallFiles();
                 SetAslID();
                 setSchedule();
                 RemPrev rem3 = new RemPrev(RemPrev.RunTasks.InstallResources, isSilent);
@@ -239,7 +239,7 @@ namespace installHPTCA
         /// <summary>
         /// Force-kills the named uninstaller and its child processes.
         /// </summary>
-        private static void killASLUnistaller()
+        private static void killASLUninstaller()
         {
             try
             {
@@ -323,8 +323,8 @@ namespace installHPTCA
             isSendEnabled = ISettings.getHCSendSetting();
             SysID = ISettings._SysID;
             ProductID = ISettings._ProductID;
-            tuenUpRunTime = ISettings.HPSATuneupRunTime;
-            tuneUpFrequencey =  ISettings.HPSATuneupFrequnecy;
+            tuneUpRunTime = ISettings.HPSATuneupRunTime;
+            tuneUpFrequency =  ISettings.HPSATuneupFrequency;
             tuneUpRunDay = ISettings.HPSATuneupRunDay;
         }
 
@@ -387,13 +387,13 @@ namespace installHPTCA
                     {
                         Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + @"Velvito-Calmelix\HPActiveSupport\HPSF\Tune-up", true).SetValue("RunDay", tuneUpRunDay);
                     }
-                    if (!string.IsNullOrEmpty(tuneUpFrequencey))
+                    if (!string.IsNullOrEmpty(tuneUpFrequency))
                     {
-                        Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + @"Velvito-Calmelix\HPActiveSupport\HPSF\Tune-up", true).SetValue("Frequency", tuneUpFrequencey);
+                        Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + @"Velvito-Calmelix\HPActiveSupport\HPSF\Tune-up", true).SetValue("Frequency", tuneUpFrequency);
                     }
-                    if (!string.IsNullOrEmpty(tuenUpRunTime))
+                    if (!string.IsNullOrEmpty(tuneUpRunTime))
                     {
-                        Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + @"Velvito-Calmelix\HPActiveSupport\HPSF\Tune-up", true).SetValue("RunTime", tuenUpRunTime);
+                        Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath() + @"Velvito-Calmelix\HPActiveSupport\HPSF\Tune-up", true).SetValue("RunTime", tuneUpRunTime);
                     }
                 }
             }
@@ -402,7 +402,7 @@ namespace installHPTCA
         /// <summary>
         /// Replaces the tool exes in the HPHC tools folder with the copies shipped in this package.
         /// </summary>
-        private static void updateUnistallFiles()
+        private static void updateUninstallFiles()
         {
             try
             {

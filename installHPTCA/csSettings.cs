@@ -58,7 +58,7 @@ namespace installHPTCA
         /// <summary>
         /// Returns the product line from the chassis type of the system enclosure
         /// </summary>
-        internal ProductLine ProducLineWMI
+        internal ProductLine ProductLineWMI
         {
             get
             {
@@ -102,7 +102,7 @@ namespace installHPTCA
         /// </summary>
         internal bool IsPLFilteredOut()
         {
-            return ProducLineWMI == ProductLine.Server;
+            return ProductLineWMI == ProductLine.Server;
         }
 
         /// <summary>
@@ -219,7 +219,7 @@ namespace installHPTCA
         /// <summary>
         /// Tune-up frequency
         /// </summary>
-        internal string HPSATuneupFrequnecy
+        internal string HPSATuneupFrequency
         {
             get { return getRegValue(getProductKey() + @"\HPSF\Tune-up", "Frequency"); }
         }

@@ -65,7 +65,7 @@ namespace installHPTCA
                 //Install shortcut for HPHC
                 if (xDoc.DocumentElement.SelectSingleNode("HPHC/" + lang) != null)
                 {
-                    if (ISettings.ProducLineWMI == csSettings.ProductLine.ConsumerNotebook)
+                    if (ISettings.ProductLineWMI == csSettings.ProductLine.ConsumerNotebook)
                     {
                         string strHCShortCutName = xDoc.DocumentElement.SelectSingleNode("HPHC/" + lang).InnerText;
                         string strHCFolder = getAppPath("HPHC");
@@ -84,7 +84,7 @@ namespace installHPTCA
                 //Install shortcut for HPSI
                 if (xDoc.DocumentElement.SelectSingleNode("HPSI/" + lang) != null)
                 {
-                    if (ISettings.ProducLineWMI == csSettings.ProductLine.ConsumerNotebook)
+                    if (ISettings.ProductLineWMI == csSettings.ProductLine.ConsumerNotebook)
                     {
                         string strSIShortCutName = xDoc.DocumentElement.SelectSingleNode("HPSI/" + lang).InnerText;
                         string strSIFolder = getAppPath("HPSI");
@@ -101,7 +101,7 @@ namespace installHPTCA
                 }
 
                 //delete home network import
-                if (ISettings.ProducLineWMI == csSettings.ProductLine.ConsumerNotebook && File.Exists(strShortCutFolder + "Wireless Home Network Setup.lnk"))
+                if (ISettings.ProductLineWMI == csSettings.ProductLine.ConsumerNotebook && File.Exists(strShortCutFolder + "Wireless Home Network Setup.lnk"))
                 {
                     System.IO.File.Delete(strShortCutFolder + "Wireless Home Network Setup.lnk");
                 }

@@ -57,7 +57,7 @@ namespace Tests
 
             Assert.AreEqual(new[] { "Weekly", "10:00", "Auto" }, new[] { ISettings.getScheduleFrequency(), ISettings.getScheduleRunTime(), ISettings.getInstallSetting() });
             Assert.IsTrue(ISettings.getHCSendSetting());
-            Assert.AreEqual(new[] { "11:00", "Monthly", "Friday" }, new[] { ISettings.HPSATuneupRunTime, ISettings.HPSATuneupFrequnecy, ISettings.HPSATuneupRunDay });
+            Assert.AreEqual(new[] { "11:00", "Monthly", "Friday" }, new[] { ISettings.HPSATuneupRunTime, ISettings.HPSATuneupFrequency, ISettings.HPSATuneupRunDay });
             Assert.AreEqual(new[] { "SYS1", "PID1" }, new[] { ISettings._SysID, ISettings._ProductID });
 
             Machine.setValues(Machine.Product + @"\HPHC", "Path", @"\Velvito-Calmelix\IXVEVO Health Check\");
