@@ -79,7 +79,7 @@ namespace UninstallHPTCA
                 }
                 removeWindowsTask();
                 deleteRegKeys();
-                removeASL.deleteRunOnceKeys();
+                removeASL.deleteRunKeys();
                 removeASL.deleteShortCuts();
                 if (!bIsUpgrade)
                 {

@@ -87,22 +87,22 @@ namespace UninstallHPTCA
         /// <summary>
         /// Deletes the IXVEVO Health Check Scheduler run keys
         /// </summary>       
-        internal static void deleteRunOnceKeys()
+        internal static void deleteRunKeys()
         {
             try
             {
-                RegistryKey rkrunOnce = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", true);
-                if (rkrunOnce.GetValue("IXVEVO Health Check Scheduler", null) != null)
+                RegistryKey rkRun = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", true);
+                if (rkRun.GetValue("IXVEVO Health Check Scheduler", null) != null)
                 {
-                    rkrunOnce.DeleteValue("IXVEVO Health Check Scheduler");
+                    rkRun.DeleteValue("IXVEVO Health Check Scheduler");
                 }
-                rkrunOnce.Close();
-                RegistryKey rkrunOncex64 = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Run", true);
-                if (rkrunOncex64.GetValue("IXVEVO Health Check Scheduler", null) != null)
+                rkRun.Close();
+                RegistryKey rkRunx64 = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Run", true);
+                if (rkRunx64.GetValue("IXVEVO Health Check Scheduler", null) != null)
                 {
-                    rkrunOncex64.DeleteValue("IXVEVO Health Check Scheduler");
+                    rkRunx64.DeleteValue("IXVEVO Health Check Scheduler");
                 }
-                rkrunOncex64.Close();
+                rkRunx64.Close();
             }
             catch (Exception e) { }   
         }

@@ -17,7 +17,7 @@ namespace installHPTCA
 
         [DllImport("User32")]
         private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
-        static bool isMaintenanceOn3;
+        static bool isMaintenance;
         static string sSchedulerFrequency = "";
         static string sSchedulerTime = "";
         static string tuneUpFrequency = "";
@@ -87,8 +87,8 @@ namespace installHPTCA
                     }
                 }
 
-                // isNewer also sets isMaintenanceOn3 when the installed version equals this setup
-                // version. It must run before the isMaintenanceOn3 check below.
+                // isNewer also sets isMaintenance when the installed version equals this setup
+                // version. It must run before the isMaintenance check below.
                 if (isNewer())
                 {
                     if (!isSilent)
@@ -110,7 +110,7 @@ namespace installHPTCA
                     catch { }
                     // A same-version reinstall keeps the existing product. Only an older version
                     // is uninstalled, using the uninstaller copied from this package.
-                    if (!isMaintenanceOn3)
+                    if (!isMaintenance)
                     {
                         File.Copy(Application.StartupPath + "\\UninstallHPTCA.exe", getAppPath() + "tools\\UninstallHPTCA.exe", true);
                         File.Copy(Application.StartupPath + "\\UninstallHPTCA.exe", Environment.GetEnvironmentVariable("temp") + "\\UninstallHPTCA.exe", true);
@@ -478,7 +478,7 @@ namespace installHPTCA
                 {
                     if (verInstalled == verSetup)
                     {
-                        isMaintenanceOn3 = true;
+                        isMaintenance = true;
                     }
                     if (verInstalled > verSetup)
                     {                       
@@ -516,8 +516,8 @@ namespace installHPTCA
             try
             {
                 RegistryKey Hp = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + set64BitPath()  + @"Velvito-Calmelix\HPActiveSupport");
-                object appInstallPath = Hp.GetValue("Version", "0.0.0.0");
-                return (string)appInstallPath;
+                object appVersion = Hp.GetValue("Version", "0.0.0.0");
+                return (string)appVersion;
             }
             catch
             {

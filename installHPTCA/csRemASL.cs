@@ -26,12 +26,12 @@ namespace installHPTCA
         {
             try
             {
-                RegistryKey rkrunOnce = Registry.LocalMachine.OpenSubKey(strKey, true);
-                if (rkrunOnce.GetValue("IXVEVO Health Check Scheduler", null) != null)
+                RegistryKey rkRun = Registry.LocalMachine.OpenSubKey(strKey, true);
+                if (rkRun.GetValue("IXVEVO Health Check Scheduler", null) != null)
                 {
-                    rkrunOnce.DeleteValue("IXVEVO Health Check Scheduler");
+                    rkRun.DeleteValue("IXVEVO Health Check Scheduler");
                 }
-                rkrunOnce.Close();
+                rkRun.Close();
             }
             catch (Exception e) { }
         }

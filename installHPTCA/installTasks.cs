@@ -178,13 +178,13 @@ namespace installHPTCA
         {
             try
             {
-                RegistryKey acsar = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + "Microsoft\\Windows\\CurrentVersion\\Explorer\\FileAssociation", true);
-                if (acsar != null)
+                RegistryKey rkFileAssociation = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + "Microsoft\\Windows\\CurrentVersion\\Explorer\\FileAssociation", true);
+                if (rkFileAssociation != null)
                 {
-                    string ARNames = (string)acsar.GetValue("AddRemoveNames", "");
+                    string ARNames = (string)rkFileAssociation.GetValue("AddRemoveNames", "");
                     if (!string.IsNullOrEmpty(ARNames))
                     {
-                        acsar.SetValue("AddRemoveNames", (";" + ARNames).Replace(";Support;", ";").Substring(1));
+                        rkFileAssociation.SetValue("AddRemoveNames", (";" + ARNames).Replace(";Support;", ";").Substring(1));
                     }
 
                 }
