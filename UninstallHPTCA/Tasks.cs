@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using Microsoft.Win32;
-using System.Threading;
 
 namespace UninstallHPTCA
 {
@@ -229,8 +228,7 @@ namespace UninstallHPTCA
         {
             try
             {
-                Thread currentThread = System.Threading.Thread.CurrentThread;
-                System.Globalization.CultureInfo ci = System.Globalization.CultureInfo.CurrentUICulture; ;
+                System.Globalization.CultureInfo ci = System.Globalization.CultureInfo.CurrentUICulture;
 
                 switch (ci.Name.ToLower().Substring(0, 2))
                 {

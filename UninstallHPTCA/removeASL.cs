@@ -20,8 +20,7 @@ namespace UninstallHPTCA
             {
                 XmlDocument document;
                 document = new XmlDocument();
-                document.LoadXml(Properties.Resources.ASLInstallLoc.ToString());
-                string strLanguage = Tasks.getAslLanguage();
+                document.LoadXml(Properties.Resources.ASLInstallLoc);
                 string strStartPrograms = getStartUpPath() + "\\IXVEVO"+"\\";
                 foreach (XmlNode node in document.DocumentElement.SelectSingleNode("HPBC").ChildNodes)
                 {

@@ -328,8 +328,7 @@ namespace installHPTCA
 
                 if (ceeIni.ToLower().Contains("%programdata%"))
                 {
-                    string ss = Environment.GetEnvironmentVariable("programdata");
-                    ceeIni = ceeIni.ToLower().Replace("%programdata%", ss);
+                    ceeIni = ceeIni.ToLower().Replace("%programdata%", Environment.GetEnvironmentVariable("programdata"));
                 }
                 if (File.Exists(ceeIni))
                 {

@@ -4,7 +4,6 @@ using Microsoft.Win32;
 using System.Diagnostics;
 using IWshRuntimeLibrary;
 using System.Globalization;
-using System.Threading;
 using System.IO;
 using System.Management;
 using System.Windows.Forms;
@@ -39,7 +38,7 @@ namespace installHPTCA
                 //Install shortcut for HPBC
                 WshShellClass WshShell = new WshShellClass();
                 XmlDocument xDoc = new XmlDocument();
-                xDoc.LoadXml(Properties.Resources.ASLInstallLoc.ToString());
+                xDoc.LoadXml(Properties.Resources.ASLInstallLoc);
                 // The resource is XML with one element per app and one child per language, holding
                 // the shortcut name. When the current language has no child, no HPBC shortcut is
                 // created.
@@ -56,9 +55,7 @@ namespace installHPTCA
                         // ",0" selects the first icon resource inside the exe.
                         string strIconPath = strFolder + "HPBC.exe,0";
                         string strLink = strShortCutFolder + strShortcutName + ".lnk";
-                        string strDir = strFolder;
-                        string strDesc = strShortcutName;
-                        createShortFile(WshShell, strLink, strDesc, strPath, strDir, "", strIconPath);
+                        createShortFile(WshShell, strLink, strShortcutName, strPath, strFolder, "", strIconPath);
                     }
                 }
                     
@@ -74,9 +71,7 @@ namespace installHPTCA
                         {
                             string strIconPath = strHCFolder + "HPHC.exe,0";
                             string strHCLink = strShortCutFolder + strHCShortCutName + ".lnk";
-                            string strHCDir = strHCFolder;
-                            string strHCDesc = strHCShortCutName;
-                            createShortFile(WshShell, strHCLink, strHCDesc, strHCPath, strHCDir, "", strIconPath);
+                            createShortFile(WshShell, strHCLink, strHCShortCutName, strHCPath, strHCFolder, "", strIconPath);
                         }
                     }
                 }
@@ -93,9 +88,7 @@ namespace installHPTCA
                         {
                             string strIconPath = strSIFolder + "HPSI.exe,0";
                             string strSILink = strShortCutFolder + strSIShortCutName + ".lnk";
-                            string strSIDir = strSIFolder;
-                            string strSIDesc = strSIShortCutName;
-                            createShortFile(WshShell, strSILink, strSIDesc, strSIPath, strSIDir, "", strIconPath);
+                            createShortFile(WshShell, strSILink, strSIShortCutName, strSIPath, strSIFolder, "", strIconPath);
                         }
                     }
                 }
@@ -255,8 +248,7 @@ namespace installHPTCA
             try
             {
                 XmlDocument xDoc = new XmlDocument();
-                xDoc.LoadXml(Properties.Resources.ASLInstallLoc.ToString());
-                string lang = getAslLanguage();
+                xDoc.LoadXml(Properties.Resources.ASLInstallLoc);
                 string strShortCutFolder = getStartUpPath() + "\\IXVEVO\\";
                 foreach (XmlNode item in xDoc.DocumentElement.SelectSingleNode("HPBC").ChildNodes)
                 {                    
@@ -351,7 +343,6 @@ namespace installHPTCA
         {
             try
             {
-                Thread t = Thread.CurrentThread;
                 CultureInfo c = CultureInfo.CurrentUICulture;
                 string s = c.Name.ToLower();
                 if (s != "")
