@@ -309,15 +309,15 @@ namespace installHPTCA
         private static void getHCSettings()
         {
             csSettings ISettings = new csSettings();            
-            string rd = ISettings.getScheduleFrequency();
-            if (rd != null && rd != "")
-            {
-                sSchedulerFrequency = rd;
-            }
-            string freq = ISettings.getScheduleRunTime();
+            string freq = ISettings.getScheduleFrequency();
             if (freq != null && freq != "")
             {
-                sSchedulerTime = freq;
+                sSchedulerFrequency = freq;
+            }
+            string runTime = ISettings.getScheduleRunTime();
+            if (runTime != null && runTime != "")
+            {
+                sSchedulerTime = runTime;
             }
             installSetting = ISettings.getInstallSetting();
             isSendEnabled = ISettings.getHCSendSetting();
