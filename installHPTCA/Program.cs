@@ -473,7 +473,7 @@ namespace installHPTCA
             try
             {
                 Version verInstalled = new Version(getAppVersion());
-                Version verSetup = new Version(System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString(4));
+                Version verSetup = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
                 if (verInstalled != null)
                 {
                     if (verInstalled == verSetup)
